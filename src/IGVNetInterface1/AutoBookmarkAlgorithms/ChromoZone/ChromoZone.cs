@@ -77,10 +77,6 @@ namespace Ralnedex.AutoBookmarkLib
               {
                 numArray6[num4] = 1f - numArray4[num4];
               }
-              if (numArray4[num4] < 0.2f)
-              {
-                numArray6[num4] = float.NaN;
-              }
               string str = strArray2[num4];
               if (str.Length == 2)
               {
