@@ -1,0 +1,87 @@
+using System.Collections.Generic;
+using System.Linq;
+using Ralnedex.AutoBookmarkLib;
+using Ralnedex.IGVInterface;
+using Xunit;
+
+namespace Ralnedex.AutoBookmarkLib.Tests
+{
+  // All in one class, so that no two runs write the plug-in's input dump at once.
+  public class ChromoZoneTests
+  {
+    private readonly ChromoZone _Algorithm = new ChromoZone();
+    private readonly TableInterface _Table = new TableInterface();
+    private readonly List<string> _Log = new List<string>();
+    private readonly List<int> _Progress = new List<int>();
+
+    private void Run(IEnumerable<IChromosome> chromosomes = null)
+    {
+      string tableName = _Algorithm.GetSampleSourceTable();
+      _Table.LoadTable(tableName, "gt_samples.txt");
+      _Algorithm.MessageLogged += _Log.Add;
+      _Algorithm.ProgressChanged += _Progress.Add;
+      _Algorithm.Run(_Table, _Table.GetSamples(tableName), chromosomes ?? _Table.GetChromosomes(tableName));
+    }
+
+    [Fact]
+    public void FindsSparseAndSplitBookmarksOverPlantedStretches()
+    {
+      Run();
+
+      Assert.Equal("0.8.0", _Algorithm.AlgorithmVersion);
+      Assert.Null(_Algorithm.InputParameters);
+      Bookmark sparse = Assert.Single(_Algorithm.Bookmarks, b => b.BookmarkType.Name == "Het. Sparse");
+      Bookmark split = Assert.Single(_Algorithm.Bookmarks, b => b.BookmarkType.Name == "Het. Split");
+      // Planted in the example table: no heterozygous call over 1.5-3.3 Mb, split B allele frequency over 3.9-5.7 Mb.
+      Assert.True(sparse.BaseStartPos < 3285000 && sparse.BaseEndPos > 1500000);
+      Assert.True(split.BaseStartPos < 5685000 && split.BaseEndPos > 3900000);
+      Assert.All(_Algorithm.Bookmarks, b =>
+      {
+        Assert.Equal("ChromoZone.NET", b.Author);
+        Assert.Equal("S1", b.SampleID);
+        Assert.Equal("1", b.ChrName);
+        Assert.True(b.Anchored);
+      });
+      Assert.Contains(_Log, line => line.Contains("Successful analysis"));
+      Assert.Contains("Found " + _Algorithm.Bookmarks.Count + " bookmarks.\n", _Log);
+      Assert.Equal(100, _Progress.Last());
+    }
+
+    [Fact]
+    public void LogsWhatCouldNotBeAnalysedAndAddsNoBookmark()
+    {
+      Run(new IChromosome[] { new Chromosome("2"), new Chromosome("X") });
+
+      Assert.Contains("    Error: Too few SNPs for sample/chromosome to identify bookmarks.", _Log);
+      Assert.Contains("    No genotypes, skipping...", _Log);
+      Assert.Empty(_Algorithm.Bookmarks);
+    }
+
+    [Fact]
+    public void ParametersAreClampedToTheirRanges()
+    {
+      ChromoZone.ChromoZoneParameters parameters = new ChromoZone.ChromoZoneParameters();
+      int[] counts = { 4, 20, 1001 };
+      int[] expectedCounts = { 5, 20, 1000 };
+      for (int i = 0; i < counts.Length; i++)
+      {
+        parameters.MinSNPsPerWindow = counts[i];
+        parameters.MinCallsPerWindow = counts[i];
+        Assert.Equal(expectedCounts[i], parameters.MinSNPsPerWindow);
+        Assert.Equal(expectedCounts[i], parameters.MinCallsPerWindow);
+      }
+      parameters.LowerHetDensityThreshold = 0.001;
+      Assert.Equal(0.01, parameters.LowerHetDensityThreshold);
+      parameters.LowerHetDensityThreshold = 0.03;
+      Assert.Equal(0.03, parameters.LowerHetDensityThreshold);
+      parameters.LowerHetDensityThreshold = 0.5;
+      Assert.Equal(0.05, parameters.LowerHetDensityThreshold);
+      parameters.UpperHetDensityThreshold = 0.01;
+      Assert.Equal(0.05, parameters.UpperHetDensityThreshold);
+      parameters.UpperHetDensityThreshold = 0.3;
+      Assert.Equal(0.3, parameters.UpperHetDensityThreshold);
+      parameters.UpperHetDensityThreshold = 0.9;
+      Assert.Equal(0.7, parameters.UpperHetDensityThreshold);
+    }
+  }
+}
