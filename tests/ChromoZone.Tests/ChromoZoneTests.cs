@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Ralnedex.AutoBookmarkLib;
 using Ralnedex.IGVInterface;
 using Xunit;
 
@@ -61,27 +60,21 @@ namespace Ralnedex.AutoBookmarkLib.Tests
     public void ParametersAreClampedToTheirRanges()
     {
       ChromoZone.ChromoZoneParameters parameters = new ChromoZone.ChromoZoneParameters();
-      int[] counts = { 4, 20, 1001 };
-      int[] expectedCounts = { 5, 20, 1000 };
+      // A value below, inside and above each range.
+      int[] counts = { 4, 20, 1001 }, expectedCounts = { 5, 20, 1000 };
+      double[] lower = { 0.001, 0.03, 0.5 }, expectedLower = { 0.01, 0.03, 0.05 };
+      double[] upper = { 0.01, 0.3, 0.9 }, expectedUpper = { 0.05, 0.3, 0.7 };
       for (int i = 0; i < counts.Length; i++)
       {
         parameters.MinSNPsPerWindow = counts[i];
         parameters.MinCallsPerWindow = counts[i];
+        parameters.LowerHetDensityThreshold = lower[i];
+        parameters.UpperHetDensityThreshold = upper[i];
         Assert.Equal(expectedCounts[i], parameters.MinSNPsPerWindow);
         Assert.Equal(expectedCounts[i], parameters.MinCallsPerWindow);
+        Assert.Equal(expectedLower[i], parameters.LowerHetDensityThreshold);
+        Assert.Equal(expectedUpper[i], parameters.UpperHetDensityThreshold);
       }
-      parameters.LowerHetDensityThreshold = 0.001;
-      Assert.Equal(0.01, parameters.LowerHetDensityThreshold);
-      parameters.LowerHetDensityThreshold = 0.03;
-      Assert.Equal(0.03, parameters.LowerHetDensityThreshold);
-      parameters.LowerHetDensityThreshold = 0.5;
-      Assert.Equal(0.05, parameters.LowerHetDensityThreshold);
-      parameters.UpperHetDensityThreshold = 0.01;
-      Assert.Equal(0.05, parameters.UpperHetDensityThreshold);
-      parameters.UpperHetDensityThreshold = 0.3;
-      Assert.Equal(0.3, parameters.UpperHetDensityThreshold);
-      parameters.UpperHetDensityThreshold = 0.9;
-      Assert.Equal(0.7, parameters.UpperHetDensityThreshold);
     }
   }
 }
