@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Ralnedex.IGVInterface;
 using Xunit;
@@ -16,7 +18,7 @@ namespace Ralnedex.AutoBookmarkLib.Tests
     private void Run(IEnumerable<IChromosome> chromosomes = null)
     {
       string tableName = _Algorithm.GetSampleSourceTable();
-      _Table.LoadTable(tableName, "gt_samples.txt");
+      _Table.LoadTable(tableName, Path.Combine(AppContext.BaseDirectory, "gt_samples.txt"));
       _Algorithm.MessageLogged += _Log.Add;
       _Algorithm.ProgressChanged += _Progress.Add;
       _Algorithm.Run(_Table, _Table.GetSamples(tableName), chromosomes ?? _Table.GetChromosomes(tableName));
@@ -44,6 +46,30 @@ namespace Ralnedex.AutoBookmarkLib.Tests
       Assert.Contains(_Log, line => line.Contains("Successful analysis"));
       Assert.Contains("Found " + _Algorithm.Bookmarks.Count + " bookmarks.\n", _Log);
       Assert.Equal(100, _Progress.Last());
+    }
+
+    [Fact]
+    public void FindsBookmarksWhenTheInputDumpCannotBeWritten()
+    {
+      // A folder stands where the dump would go: in the temp folder, and at C:\TestChromoZone.csv, a name in the working directory on Linux.
+      string folder = Directory.CreateTempSubdirectory().FullName;
+      string tempPath = Environment.GetEnvironmentVariable("TMPDIR"), workingDirectory = Environment.CurrentDirectory;
+      Directory.CreateDirectory(Path.Combine(folder, "TestChromoZone.csv"));
+      Directory.CreateDirectory(Path.Combine(folder, "C:\\TestChromoZone.csv"));
+      Environment.SetEnvironmentVariable("TMPDIR", folder);
+      Environment.CurrentDirectory = folder;
+      try
+      {
+        Run();
+      }
+      finally
+      {
+        Environment.SetEnvironmentVariable("TMPDIR", tempPath);
+        Environment.CurrentDirectory = workingDirectory;
+        Directory.Delete(folder, true);
+      }
+
+      Assert.Equal(2, _Algorithm.Bookmarks.Count);
     }
 
     [Fact]

@@ -186,7 +186,9 @@ namespace Ralnedex.AutoBookmarkLib
     {
 
       
-        using (StreamWriter ss1 = new StreamWriter("C:\\TestChromoZone.csv"))
+      try
+      {
+        using (StreamWriter ss1 = new StreamWriter(Path.Combine(Path.GetTempPath(), "TestChromoZone.csv")))
       {
         ss1.WriteLine("Position,A,B,Theta,R,GCScore,cA,cR");
         for (int i = 0; i < position.Length; i++ )
@@ -206,6 +208,13 @@ namespace Ralnedex.AutoBookmarkLib
           ss1.WriteLine(string.Format("{0},{1},{2},{3},{4},{5},{6},{7}",
             position[i], sA, sB, theta[i], R[i], GCScore[i], cA[i], cR[i]));
         }
+      }
+      }
+      catch (IOException)
+      {
+      }
+      catch (UnauthorizedAccessException)
+      {
       }
       
     }
