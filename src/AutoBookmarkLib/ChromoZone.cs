@@ -26,150 +26,142 @@ namespace Ralnedex.AutoBookmarkLib
     protected override void FindBookmarks()
     {
       DateTime before;
-      int num = 0;
-      int num2 = 0;
-      int num3 = base.Chromosomes.Count * base.Samples.Count;
-      BookmarkTypeTemplate template0 = new BookmarkTypeTemplate("Het. Sparse", Color.Gold, true);
-      BookmarkTypeTemplate template1 = new BookmarkTypeTemplate("Het. Split", Color.Lime, true);
-      template0.FillOpacity = 50;
-      template1.FillOpacity = 55;
-      BookmarkTypeTemplate[] templateArray = new BookmarkTypeTemplate[] { template0, template1 };
-      base.Bookmarks.SetBookmarkTemplates(templateArray);
+      int analysedCount = 0;
+      int pairCount = base.Chromosomes.Count * base.Samples.Count;
+      BookmarkTypeTemplate sparseTemplate = new BookmarkTypeTemplate("Het. Sparse", Color.Gold, true);
+      BookmarkTypeTemplate splitTemplate = new BookmarkTypeTemplate("Het. Split", Color.Lime, true);
+      sparseTemplate.FillOpacity = 50;
+      splitTemplate.FillOpacity = 55;
+      base.Bookmarks.SetBookmarkTemplates(new BookmarkTypeTemplate[] { sparseTemplate, splitTemplate });
       string[] firstDimDataArray = null;
       int[] subColDataArray = null;
       int[] secondDimDataArray = null;
-      string[] strArray2 = null;
-      float[] numArray = null;
-      float[] numArray2 = null;
-      float[] numArray3 = null;
-      float[] numArray4 = null;
-      float[] numArray5 = null;
+      string[] genotypes = null;
+      float[] logRRatios = null;
+      float[] rValues = null;
+      float[] thetas = null;
+      float[] bAlleleFreqs = null;
+      float[] gcScores = null;
       before = DateTime.Now;
       GC.Collect();
-      foreach (string text in base.Samples)
+      foreach (string sample in base.Samples)
       {
         base.LogMessage("-----------------------------------------------------------------------");
-        base.LogMessage("Analyzing sample \"" + text + "\" data...");
+        base.LogMessage("Analyzing sample \"" + sample + "\" data...");
         foreach (IChromosome chromosome in base.Chromosomes)
         {
           base.LogMessage("     Analyzing chromosome " + chromosome.Name + ": ");
-          base.TableInterface.GetSampleSubColStringData("GT Samples", text, "GType", chromosome.Name, out firstDimDataArray, out subColDataArray, out strArray2, out secondDimDataArray);
-          base.TableInterface.GetSampleSubColData("GT Samples", text, "Score", chromosome.Name, out firstDimDataArray, out subColDataArray, out numArray5, out secondDimDataArray);
-          base.TableInterface.GetSampleSubColData("GT Samples", text, "Theta", chromosome.Name, out firstDimDataArray, out subColDataArray, out numArray3, out secondDimDataArray);
-          base.TableInterface.GetSampleSubColData("GT Samples", text, "Log R Ratio", chromosome.Name, out firstDimDataArray, out subColDataArray, out numArray, out secondDimDataArray);
-          base.TableInterface.GetSampleSubColData("GT Samples", text, "R", chromosome.Name, out firstDimDataArray, out subColDataArray, out numArray2, out secondDimDataArray);
-          base.TableInterface.GetSampleSubColData("GT Samples", text, "B Allele Freq", chromosome.Name, out firstDimDataArray, out subColDataArray, out numArray4, out secondDimDataArray);
+          base.TableInterface.GetSampleSubColStringData("GT Samples", sample, "GType", chromosome.Name, out firstDimDataArray, out subColDataArray, out genotypes, out secondDimDataArray);
+          base.TableInterface.GetSampleSubColData("GT Samples", sample, "Score", chromosome.Name, out firstDimDataArray, out subColDataArray, out gcScores, out secondDimDataArray);
+          base.TableInterface.GetSampleSubColData("GT Samples", sample, "Theta", chromosome.Name, out firstDimDataArray, out subColDataArray, out thetas, out secondDimDataArray);
+          base.TableInterface.GetSampleSubColData("GT Samples", sample, "Log R Ratio", chromosome.Name, out firstDimDataArray, out subColDataArray, out logRRatios, out secondDimDataArray);
+          base.TableInterface.GetSampleSubColData("GT Samples", sample, "R", chromosome.Name, out firstDimDataArray, out subColDataArray, out rValues, out secondDimDataArray);
+          base.TableInterface.GetSampleSubColData("GT Samples", sample, "B Allele Freq", chromosome.Name, out firstDimDataArray, out subColDataArray, out bAlleleFreqs, out secondDimDataArray);
           
           base.LogMessage("    Analyzing sample...");
-          if (strArray2.Length == 0)
+          if (genotypes.Length == 0)
           {
             base.LogMessage("    No genotypes, skipping...");
           }
           else
           {
-            int num4;
-            byte[] buffer = new byte[strArray2.Length];
-            byte[] buffer2 = new byte[strArray2.Length];
-            float[] numArray6 = new float[strArray2.Length];
-            for (num4 = 0; num4 < strArray2.Length; num4++)
+            int i;
+            byte[] alleleA = new byte[genotypes.Length];
+            byte[] alleleB = new byte[genotypes.Length];
+            float[] foldedBAlleleFreqs = new float[genotypes.Length];
+            for (i = 0; i < genotypes.Length; i++)
             {
-              if (numArray4[num4] > 0.5f)
+              if (bAlleleFreqs[i] > 0.5f)
               {
-                numArray6[num4] = 1f - numArray4[num4];
+                foldedBAlleleFreqs[i] = 1f - bAlleleFreqs[i];
               }
-              string str = strArray2[num4];
-              if (str.Length == 2)
+              string genotype = genotypes[i];
+              if (genotype.Length == 2)
               {
-                if (str[0] == 'A')
+                if (genotype[0] == 'A')
                 {
-                  buffer[num4] = 1;
+                  alleleA[i] = 1;
                 }
-                else if (str[0] == 'B')
+                else if (genotype[0] == 'B')
                 {
-                  buffer[num4] = 2;
+                  alleleA[i] = 2;
                 }
-                else if (str[0] == '-')
+                else if (genotype[0] == '-')
                 {
-                  buffer[num4] = 0;
+                  alleleA[i] = 0;
                 }
-                if (str[1] == 'A')
+                if (genotype[1] == 'A')
                 {
-                  buffer2[num4] = 1;
+                  alleleB[i] = 1;
                 }
-                else if (str[1] == 'B')
+                else if (genotype[1] == 'B')
                 {
-                  buffer2[num4] = 2;
+                  alleleB[i] = 2;
                 }
-                else if (str[1] == '-')
+                else if (genotype[1] == '-')
                 {
-                  buffer2[num4] = 0;
+                  alleleB[i] = 0;
                 }
               }
               else
               {
-                buffer[num4] = 0;
-                buffer2[num4] = 0;
+                alleleA[i] = 0;
+                alleleB[i] = 0;
               }
             }
-            float[,] numArray7 = null;
-            try
+            float[,] regions = null;
+            
+            dooutput(subColDataArray, alleleA, alleleB, thetas, rValues, gcScores, bAlleleFreqs, foldedBAlleleFreqs);
+            
+            regions = ChromoZoneNET.chroma(subColDataArray, alleleA, alleleB, thetas, rValues, gcScores, bAlleleFreqs, foldedBAlleleFreqs);
+            if (regions != null)
             {
-              
-              dooutput(subColDataArray, buffer, buffer2, numArray3, numArray2, numArray5, numArray4, numArray6);
-              
-              numArray7 = ChromoZoneNET.chroma(subColDataArray, buffer, buffer2, numArray3, numArray2, numArray5, numArray4, numArray6);
-              if (numArray7 != null)
+              switch ((int) regions[0, 1])
               {
-                switch (((int) numArray7[0, 1]))
-                {
-                  case 0:
-                    base.LogMessage("    Successful analysis of sample/chromosome.");
-                    break;
+                case 0:
+                  base.LogMessage("    Successful analysis of sample/chromosome.");
+                  break;
 
-                  case 1:
-                    base.LogMessage("    Error: No SNPs for sample/chromosome.");
-                    break;
+                case 1:
+                  base.LogMessage("    Error: No SNPs for sample/chromosome.");
+                  break;
 
-                  case 2:
-                    base.LogMessage("    Error: Too few SNPs for sample/chromosome to identify bookmarks.");
-                    break;
+                case 2:
+                  base.LogMessage("    Error: Too few SNPs for sample/chromosome to identify bookmarks.");
+                  break;
 
-                  case 3:
-                    base.LogMessage("    Error: Insufficient SNP density for sample/chromosome to identify bookmarks.");
-                    break;
-                }
-              }
-              if ((numArray7 != null) && (numArray7.GetLength(0) > 1))
-              {
-                for (num4 = 1; num4 < numArray7.GetLength(0); num4++)
-                {
-                  Bookmark bookmark = new Bookmark();
-                  bookmark.Author = base.AlgorithmName;
-                  bookmark.SampleID = text;
-                  bookmark.Anchored = true;
-                  bookmark.ChrName = chromosome.Name;
-                  bookmark.BaseStartPos = (int) numArray7[num4, 0];
-                  bookmark.BaseEndPos = (int) numArray7[num4, 1];
-                  if (numArray7[num4, 2] == 0.0)
-                  {
-                    bookmark.SetBookmarkType(template0);
-                  }
-                  else
-                  {
-                    bookmark.SetBookmarkType(template1);
-                  }
-                  base.Bookmarks.Add(bookmark);
-                }
+                case 3:
+                  base.LogMessage("    Error: Insufficient SNP density for sample/chromosome to identify bookmarks.");
+                  break;
               }
             }
-            finally
+            if ((regions != null) && (regions.GetLength(0) > 1))
             {
+              for (i = 1; i < regions.GetLength(0); i++)
+              {
+                Bookmark bookmark = new Bookmark();
+                bookmark.Author = base.AlgorithmName;
+                bookmark.SampleID = sample;
+                bookmark.Anchored = true;
+                bookmark.ChrName = chromosome.Name;
+                bookmark.BaseStartPos = (int) regions[i, 0];
+                bookmark.BaseEndPos = (int) regions[i, 1];
+                if (regions[i, 2] == 0.0)
+                {
+                  bookmark.SetBookmarkType(sparseTemplate);
+                }
+                else
+                {
+                  bookmark.SetBookmarkType(splitTemplate);
+                }
+                base.Bookmarks.Add(bookmark);
+              }
             }
             base.LogMessage(" ");
             
-            num2++;
+            analysedCount++;
             
-            base.ProgressUpdate((int) ((double) ((100.0 * num2) / ((double) num3))));
+            base.ProgressUpdate((int) (100.0 * analysedCount / pairCount));
             
           }
         }
@@ -177,7 +169,7 @@ namespace Ralnedex.AutoBookmarkLib
       }
       base.LogMessage(" ");
       base.LogMessage("Found " + base.Bookmarks.Count + " bookmarks.\n");
-      TimeSpan span = (TimeSpan) (DateTime.Now - before);
+      TimeSpan span = DateTime.Now - before;
       base.LogMessage(string.Format("Elapsed Analysis Time = {0} Hours : {1} Minutes : {2} Seconds", span.Hours, span.Minutes, span.Seconds));
 
     }
@@ -188,27 +180,27 @@ namespace Ralnedex.AutoBookmarkLib
       
       try
       {
-        using (StreamWriter ss1 = new StreamWriter(Path.Combine(Path.GetTempPath(), "TestChromoZone.csv")))
-      {
-        ss1.WriteLine("Position,A,B,Theta,R,GCScore,cA,cR");
-        for (int i = 0; i < position.Length; i++ )
+        using (StreamWriter writer = new StreamWriter(Path.Combine(Path.GetTempPath(), "TestChromoZone.csv")))
         {
-          string sA = "-";
-          if (A[i] == 1)
-            sA = "A";
-          if (A[i] == 2)
-            sA = "B";
+          writer.WriteLine("Position,A,B,Theta,R,GCScore,cA,cR");
+          for (int i = 0; i < position.Length; i++ )
+          {
+            string sA = "-";
+            if (A[i] == 1)
+              sA = "A";
+            if (A[i] == 2)
+              sA = "B";
 
-          string sB = "-";
-          if (B[i] == 1)
-            sB = "A";
-          if (B[i] == 2)
-            sB = "B";
+            string sB = "-";
+            if (B[i] == 1)
+              sB = "A";
+            if (B[i] == 2)
+              sB = "B";
 
-          ss1.WriteLine(string.Format("{0},{1},{2},{3},{4},{5},{6},{7}",
-            position[i], sA, sB, theta[i], R[i], GCScore[i], cA[i], cR[i]));
+            writer.WriteLine(string.Format("{0},{1},{2},{3},{4},{5},{6},{7}",
+              position[i], sA, sB, theta[i], R[i], GCScore[i], cA[i], cR[i]));
+          }
         }
-      }
       }
       catch (IOException)
       {
@@ -267,7 +259,7 @@ namespace Ralnedex.AutoBookmarkLib
           }
           set
           {
-              this._HetDensityThresholdLower = Math.Max(0.01, Math.Min(0.05, (double) value));
+              this._HetDensityThresholdLower = Math.Max(0.01, Math.Min(0.05, value));
           }
       }
         
@@ -282,7 +274,7 @@ namespace Ralnedex.AutoBookmarkLib
           }
           set
           {
-              this._HetDensityThresholdUpper = Math.Max(0.05, Math.Min(0.7, (double) value));
+              this._HetDensityThresholdUpper = Math.Max(0.05, Math.Min(0.7, value));
           }
       }
     }
