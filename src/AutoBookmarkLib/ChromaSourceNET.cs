@@ -30,7 +30,7 @@ namespace Ralnedex.AutoBookmarkLib
 // start,stop,type
 // type:
 //  0 = mosaic
-//  1 = sparse
+//  1 = split
 public static float[,] chroma(int[] position, byte[] A,byte[] B,float[] theta,float[] R,float[] GCScore,float[] cA, float[] cR){
 
   int i;
@@ -81,7 +81,7 @@ public static float[,] chroma(int[] position, byte[] A,byte[] B,float[] theta,fl
   // Get columns of interest for quick reference on all bases
   // Note that gts contains processed information while these are the raw data
 
-  //Sort based on position. Arrays of Array1 and Array2 will also be rearranged to hold corresponding elements of gts, GC, Ifreq.
+  //Sort based on position. Arrays of snp_pos and snp_gts will also be rearranged to hold corresponding elements of gts, GC, Ifreq.
     int count;
 
     List<int> locationswithdata=new List<int>();
@@ -101,11 +101,11 @@ public static float[,] chroma(int[] position, byte[] A,byte[] B,float[] theta,fl
 
     count=locationswithdata.Count;
 
-  int [] Array1=new int[count];
-  float [] Array2=new float[count];
-  float [] Array3=new float[count];
-    float[]Array4=new float[count];
-    int[] Array5;
+  int [] snp_pos=new int[count];
+  float [] snp_gts=new float[count];
+  float [] snp_gc=new float[count];
+    float[]snp_ifreq=new float[count];
+    int[] pos_diff;
 
   int j;
     float f;
@@ -115,27 +115,27 @@ public static float[,] chroma(int[] position, byte[] A,byte[] B,float[] theta,fl
 
         if(j==count - 1)
             Console.Write(" ");
-      Array1[j] = position[s];//Positions on Chromosome
-      Array2[j] = gts[s];   //Genotypes
+      snp_pos[j] = position[s];//Positions on Chromosome
+      snp_gts[j] = gts[s];   //Genotypes
 
-      Array3[j] = GCScore[s]; //GC Scores
+      snp_gc[j] = GCScore[s]; //GC Scores
         f=cA[s];
         if(f>0.5) f=1-f;
         if(f<0.2) f=float.NaN;
-        Array4[j]=f;
-        if(Array3[j]<0.25)
-            Array2[j]=float.NaN;
+        snp_ifreq[j]=f;
+        if(snp_gc[j]<0.25)
+            snp_gts[j]=float.NaN;
     }
   
-      Array5=new int[count-1];
-  for(j = 0; j < Array5.Length; j++)
-    Array5[j] = Array1[j+1] - Array1[j];
+      pos_diff=new int[count-1];
+  for(j = 0; j < pos_diff.Length; j++)
+    pos_diff[j] = snp_pos[j+1] - snp_pos[j];
     
 
-  Array.Sort(Array5);
+  Array.Sort(pos_diff);
 
   int ix=count-minSNPtot;
-    int percent99 = (int)percentile(Array5, ix, 99);
+    int percent99 = (int)percentile(pos_diff, ix, 99);
 
   int v_context_window=100000; // length of moving window in base pairs
   int max_allowable_window_snps=20; // limit the # of snps in a moving window
@@ -143,10 +143,9 @@ public static float[,] chroma(int[] position, byte[] A,byte[] B,float[] theta,fl
   int window_size1 = (int)Math.Round(((double) 1000000) / ((float) percent99));
   float bp_per_window = (float)(1000000.0*max_allowable_window_snps*snps_per_window/ window_size1); 
   float bp_int      = (float)(v_context_window * Math.Ceiling(bp_per_window / ((double) v_context_window))); // construction interval in base pairs, rounded up to the next 100 kb
-  float[] ttt = new float[2];
-  ttt[0] = 100000;
-  ttt[1] = 2000000;
-  float[] bp_int_limits = ttt; // maximal 2Mb/minimal 100 kb construction interval /* construction-interval size limits */
+  float[] bp_int_limits = new float[2]; // maximal 2Mb/minimal 100 kb construction interval /* construction-interval size limits */
+  bp_int_limits[0] = 100000;
+  bp_int_limits[1] = 2000000;
   float bpint = bp_int;
 
   if (bp_int > bp_int_limits[1])
@@ -156,21 +155,19 @@ public static float[,] chroma(int[] position, byte[] A,byte[] B,float[] theta,fl
 
   float t_ctx_disp=(float)(v_context_window * Math.Floor(bpint / 2.0 / v_context_window)); // displacement along t_ctx in bp
 
-  int pos1=v_context_window*(int)Math.Floor(((float) Array1[0])/((float)v_context_window));//start position
-  int pos2=v_context_window*(int)Math.Ceiling(((float) Array1[count-1])/((float)v_context_window));//end position
-  List<float> Start6=new List<float>();
+  int pos1=v_context_window*(int)Math.Floor(((float) snp_pos[0])/((float)v_context_window));//start position
+  int pos2=v_context_window*(int)Math.Ceiling(((float) snp_pos[count-1])/((float)v_context_window));//end position
+  List<float> intervalstart_list=new List<float>();
   
-  float _intervalstart_;
-  for(_intervalstart_=(pos1+t_ctx_disp);_intervalstart_<=pos2+t_ctx_disp;_intervalstart_=_intervalstart_+bpint)
-        Start6.Add(_intervalstart_);
+  float start;
+  for(start=(pos1+t_ctx_disp);start<=pos2+t_ctx_disp;start=start+bpint)
+        intervalstart_list.Add(start);
   
-  float[] intervalstart=Start6.ToArray();
+  float[] intervalstart=intervalstart_list.ToArray();
   
   int intervalstart_count=intervalstart.Length;       
   
-    float[] zzz={0, 0, 0, 0.3f, 0.5f, -0.3f, -0.5f};
-  
-  float[] swindow = zzz; // sliding window to search for stupid populations. Positive is enter to the right. 
+  float[] swindow = {0, 0, 0, 0.3f, 0.5f, -0.3f, -0.5f}; // sliding window to search for stupid populations. Positive is enter to the right. 
   int no_of_widths=swindow.Length;
   float[] width=new float[no_of_widths];
   float[] hwidths=new float[no_of_widths];
@@ -195,7 +192,7 @@ public static float[,] chroma(int[] position, byte[] A,byte[] B,float[] theta,fl
     
   float [,]mosaic_rate_slides=createNanArray(no_of_widths,intervalstart_count);
   float [,]het_den_slides=createNanArray(no_of_widths,intervalstart_count);
-  float [,]sparse_rate_slides=createNanArray(no_of_widths,intervalstart_count);
+  float [,]split_rate_slides=createNanArray(no_of_widths,intervalstart_count);
   
   float [,]snp_den_slides=createNanArray(no_of_widths,intervalstart_count);//number of SNPs in windows
   
@@ -208,36 +205,36 @@ public static float[,] chroma(int[] position, byte[] A,byte[] B,float[] theta,fl
               float hw0 =(currentintervalstart-hwidths[sts]);    // left window border
               float hw1 =(currentintervalstart+hwidths[sts]);    // right window border
               List<int> currposition=new List<int>();
-              int fg;
-              for(fg=0;fg<Array1.Length;fg++){
-        if(Array1[fg]<hw0)
+              int k;
+              for(k=0;k<snp_pos.Length;k++){
+        if(snp_pos[k]<hw0)
           continue;
-        if(Array1[fg]>hw1)
+        if(snp_pos[k]>hw1)
           break;
-        currposition.Add(fg);
+        currposition.Add(k);
       }
         
               float[] gtCurrent=new float[currposition.Count];
       float[] ifreqCurrent=new float[currposition.Count];
       
               int hetCount=0;
-              int homo1Count=0;
-              int homo2Count=0;
+              int homCount=0;
+              int nocallCount=0;
               
       for(j=0;j<currposition.Count;j++)
               {
-                  gtCurrent[j]=Array2[currposition[j]]; // current window genotypes
-                  ifreqCurrent[j] = Array4[currposition[j]]; // current window ifreq
+                  gtCurrent[j]=snp_gts[currposition[j]]; // current window genotypes
+                  ifreqCurrent[j] = snp_ifreq[currposition[j]]; // current window ifreq
 
                   if(gtCurrent[j]==1)
                       ++hetCount;
                   else if(gtCurrent[j]==0)
-                      ++homo1Count;
+                      ++homCount;
                   else
-                      ++homo2Count;
+                      ++nocallCount;
           }
 
-              int currpositioncnt = hetCount + homo1Count;    // how many calls in current window
+              int currpositioncnt = hetCount + homCount;    // how many calls in current window
               int ccd=gtCurrent.Length; //length of gtCurrent
               if (!(ccd<min_snps)) //if snps>=min_snps
                   snp_den_slides[sts, i] = ccd;   /* total number of snps in the current window, computed only where snps>=min_snps */
@@ -247,7 +244,7 @@ public static float[,] chroma(int[] position, byte[] A,byte[] B,float[] theta,fl
 
               if (!(ccd<min_snps))
               {
-                  het_den_slides[sts, i] = ((float)homo2Count) / ((float)ccd);
+                  het_den_slides[sts, i] = ((float)nocallCount) / ((float)ccd);
                   int nn_ifreq = (int)Math.Floor(ccd / 10.0); //if number of per window snps/10 <nn : nn is the moving window and x is number of window
                   if (nn_ifreq > 3)
                       nn_ifreq = 3;
@@ -258,7 +255,7 @@ public static float[,] chroma(int[] position, byte[] A,byte[] B,float[] theta,fl
                           ++sum_Notnans;
                       if (!(sum_Notnans<nn_ifreq))
                       {
-                          sparse_rate_slides[sts, i]=nanmean(ifreqCurrent);
+                          split_rate_slides[sts, i]=nanmean(ifreqCurrent);
 
                           break;
                       }
@@ -268,7 +265,7 @@ public static float[,] chroma(int[] position, byte[] A,byte[] B,float[] theta,fl
         }
 
     float[] nn_rateMosaicSlides=nanmean(mosaic_rate_slides);//outputs array of mosaic
-  float[] nn_rateSparseSlides=nanmean(sparse_rate_slides);//outputs array of sparse
+  float[] nn_rateSplitSlides=nanmean(split_rate_slides);//outputs array of split
   float[] nn_densitySlides=nanmean(het_den_slides);//outputs array of hetero densities
   float[] nn_snpSlides=nanmean(snp_den_slides);
   
@@ -289,7 +286,7 @@ public static float[,] chroma(int[] position, byte[] A,byte[] B,float[] theta,fl
         bool bool_sp1=f>sparse_het_den_lim[1];
         bool bool_spnan=float.IsNaN(f);
         
-        f=nn_rateSparseSlides[j];
+        f=nn_rateSplitSlides[j];
         bool bool_sl0=f<=het_den_split_lim1;
         bool bool_sl01=f>het_den_split_lim1 && f<=het_den_split_lim2;
         bool bool_sl1=f>het_den_split_lim2;
@@ -357,34 +354,26 @@ public static float[,] chroma(int[] position, byte[] A,byte[] B,float[] theta,fl
         }
     }
     
-    float[] bool_sMosaic_hn_replace = bool_sMosaic;
-    float[] bool_sSparse_hn_replace = bool_sSplit;
-    float[]bool_sSplit_hn_replace=flags;
-
-  float[] fr_bool_sMosaic_hn_replace=ch_nan_fill_2d(bool_sMosaic_hn_replace);
-  float[] fr_bool_sSparse_hn_replace=ch_nan_fill_2d(bool_sSparse_hn_replace);
-  float[] fr_bool_sSplit_hn_replace = ch_nan_fill_2d(bool_sSplit_hn_replace);
-    
-    float[]b=fr_bool_sMosaic_hn_replace;
-    float[] c=fr_bool_sSparse_hn_replace;
-    float[] e=fr_bool_sSplit_hn_replace;
+  float[] fr_bool_sMosaic=ch_nan_fill_2d(bool_sMosaic);
+  float[] fr_bool_sSplit=ch_nan_fill_2d(bool_sSplit);
+  float[] fr_flags = ch_nan_fill_2d(flags);
 
 
-    for(i=0;i<c.Length;i++)
+    for(i=0;i<fr_bool_sSplit.Length;i++)
    {		 
-      if(c[i]==1 && b[i]==1)
-        c[i]=0;
+      if(fr_bool_sSplit[i]==1 && fr_bool_sMosaic[i]==1)
+        fr_bool_sSplit[i]=0;
    }
 
 
-  ChromoZoneNET.Region[] region_mosaic=ch_region_single(intervalstart,b,(float) t_ctx_disp,(float) pos1,(float) pos2);
-  ChromoZoneNET.Region[] region_sparse=ch_region_single(intervalstart,c,(float) t_ctx_disp,(float) pos1,(float) pos2);
-  ChromoZoneNET.Region[] region_split=ch_region_single(intervalstart,e,(float) t_ctx_disp,(float) pos1,(float) pos2);
+  ChromoZoneNET.Region[] region_mosaic=ch_region_single(intervalstart,fr_bool_sMosaic, t_ctx_disp, pos1, pos2);
+  ChromoZoneNET.Region[] region_split=ch_region_single(intervalstart,fr_bool_sSplit, t_ctx_disp, pos1, pos2);
+  ChromoZoneNET.Region[] region_flags=ch_region_single(intervalstart,fr_flags, t_ctx_disp, pos1, pos2);
     
   //set up regions output array
   //first row is the status row, then one row for each region, [start,stop,type]
-  //types: 0-> mosaic; 1-> sparse
-  int ctr=region_mosaic.Length+region_sparse.Length;
+  //types: 0-> mosaic; 1-> split
+  int ctr=region_mosaic.Length+region_split.Length;
     
     float[,] reg;
     reg = new float[ctr + 1, 3];
@@ -403,7 +392,7 @@ public static float[,] chroma(int[] position, byte[] A,byte[] B,float[] theta,fl
         ++_rctr;
     }
 
-    foreach(Region r2 in region_sparse)
+    foreach(Region r2 in region_split)
     {
         reg[_rctr,0]= r2.start;
                 reg[_rctr,1]= r2.stop;
@@ -545,7 +534,7 @@ private static float nanmean(float[] vec){
         }
     }
     if (nancount > 0)
-        return (float)(ans / (float)nancount);
+        return (float)(ans / nancount);
     else
         return float.NaN;
 }
